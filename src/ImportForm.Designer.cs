@@ -65,6 +65,7 @@ partial class ImportForm
         buttonBrowseArchive.Size = new Size(42, 23);
         buttonBrowseArchive.TabIndex = 1;
         buttonBrowseArchive.Text = "...";
+        buttonBrowseArchive.Click += buttonBrowseArchive_Click;
         // 
         // labelDataFolder
         // 
@@ -89,6 +90,7 @@ partial class ImportForm
         buttonBrowseDataFolder.Size = new Size(42, 23);
         buttonBrowseDataFolder.TabIndex = 3;
         buttonBrowseDataFolder.Text = "...";
+        buttonBrowseDataFolder.Click += buttonBrowseDataFolder_Click;
         // 
         // buttonImport
         // 
@@ -98,6 +100,7 @@ partial class ImportForm
         buttonImport.Size = new Size(75, 23);
         buttonImport.TabIndex = 4;
         buttonImport.Text = "Import";
+        buttonImport.Click += buttonImport_Click;
         // 
         // buttonCancel
         // 
@@ -108,6 +111,7 @@ partial class ImportForm
         buttonCancel.Size = new Size(75, 23);
         buttonCancel.TabIndex = 5;
         buttonCancel.Text = "Cancel";
+        buttonCancel.Click += buttonCancel_Click;
         // 
         // progressBar
         // 
@@ -119,7 +123,6 @@ partial class ImportForm
         // listBoxMessages
         // 
         listBoxMessages.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-        listBoxMessages.HorizontalScrollbar = true;
         listBoxMessages.Location = new Point(12, 128);
         listBoxMessages.Name = "listBoxMessages";
         listBoxMessages.Size = new Size(576, 260);

@@ -27,6 +27,11 @@ public class ImportManager : IImportManager
 
     #endregion
 
+    public ImportManager(Microsoft.Extensions.Logging.ILogger<ImportManager> logger)
+    {
+        _logger = logger;
+    }
+
     #region private Methods
 
     /// <summary>
@@ -586,7 +591,7 @@ public class ImportManager : IImportManager
         CopyDatFile(dataFolder);
 
         // 3) Mailstore init data
-        var connString = "Data Source=" + dataFolder + "\\agms.dat";
+        var connString = "Data Source=" + Path.Combine(dataFolder, "agms.dat");
 
         // 4) Deserialize the xml data
         var data = DeserializeAgmsDomainGroupsFromFile(Path.Combine(tempFolder, "AgmsExport.xml"));
