@@ -579,6 +579,7 @@ public class ImportManager : IImportManager
         // A null progress keeps any reporter from an earlier run.
         _progress = progress ?? _progress;
         _cancellationToken = cancellationToken;
+        _domainGroupsCount = _domainsCount = _accountsCount = _loginsCount = 0;
 
         progress?.Report(new ProgressRecord { Message = "Starting the import from GalraNex..." });
 

@@ -42,8 +42,8 @@ static class Program
 	        .ConfigureServices((context, services) =>
 	        {
 		        services.AddSingleton<ImportForm>();
-		        // Singleton: one ImportManager, and its counters, is reused for every import in a
-		        // session.
+		        // Singleton: one ImportManager is reused for every import in a session; each import
+		        // counts its own rows.
 		        services.AddSingleton<IImportManager, ImportManager>();
 	        })
             .Build();

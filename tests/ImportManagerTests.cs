@@ -90,11 +90,15 @@ public class ImportManagerTests : IDisposable
     {
         var zip = MakeExport(Xml(Group("sales", [], Account("john", [], ("INBOX", [Message("m/1.eml"), Message("m/2.eml")])))));
 
-        await NewImportManager().ExecuteAsync(zip, _dataFolder);
-        await NewImportManager().ExecuteAsync(zip, _dataFolder);
+        var reports = new Reports();
+        var importManager = NewImportManager();
+
+        await importManager.ExecuteAsync(zip, _dataFolder);
+        await importManager.ExecuteAsync(zip, _dataFolder, reports);
 
         Assert.Equal(["3", "4"], Query("SELECT Uid FROM messages ORDER BY RecNo"));
         Assert.Equal(5, FolderInfo.Load(Path.Combine(_dataFolder, "mail", "sales", "john", "INBOX", "folderinfo.json"))!.UidNext);
+        Assert.Equal("Added 1 domain groups, 0 domains, 1 accounts and 0 logins", reports.Last());
     }
 
     [Fact]
