@@ -16,7 +16,7 @@ public class ImportManager : IImportManager
 
     public string Result { get; set; }
 
-    private readonly Microsoft.Extensions.Logging.ILogger<ImportManager> _logger;
+    private readonly ILogger<ImportManager> _logger;
     private int _domainGroupsCount;
     private int _domainsCount;
     private int _accountsCount;
@@ -27,7 +27,7 @@ public class ImportManager : IImportManager
 
     #endregion
 
-    public ImportManager(Microsoft.Extensions.Logging.ILogger<ImportManager> logger)
+    public ImportManager(ILogger<ImportManager> logger)
     {
         _logger = logger;
     }
