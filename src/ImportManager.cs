@@ -273,8 +273,8 @@ public class ImportManager : IImportManager
     private static (string subject, string headers) RetrieveSubjectAndHeaders(string mailData)
     {
         string subject = string.Empty;
-        string message = string.Empty;
-        StringBuilder displayMessage = new StringBuilder();
+        string headers = string.Empty;
+        StringBuilder headerLines = new StringBuilder();
         string? line;
 
         using (var reader = new StringReader(mailData))
@@ -287,7 +287,7 @@ public class ImportManager : IImportManager
                     break;
                 }
 
-                displayMessage.AppendLine(line);
+                headerLines.AppendLine(line);
 
                 if (contSubject)
                 {
@@ -310,10 +310,10 @@ public class ImportManager : IImportManager
                 }
             }
 
-            message = displayMessage.ToString();
+            headers = headerLines.ToString();
         }
 
-        return (subject, message);
+        return (subject, headers);
     }
 
     private static DateTime GetFileDateTime(string fileName)
