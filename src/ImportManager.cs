@@ -318,14 +318,12 @@ public class ImportManager : IImportManager
 
     private static DateTime GetFileDateTime(string fileName)
     {
-        var fi = new FileInfo(fileName);
-        return fi.LastWriteTime;
+        return new FileInfo(fileName).LastWriteTime;
     }
 
     private static void SetFileDateTime(string fileName, DateTime dateTime)
     {
-        var fi = new FileInfo(fileName);
-        fi.LastWriteTime = dateTime;
+        new FileInfo(fileName).LastWriteTime = dateTime;
     }
 
     /// <summary>
