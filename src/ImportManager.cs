@@ -153,20 +153,20 @@ public class ImportManager : IImportManager
         }
 
         string accountFolderPath = EnsureWithinFolder(mailRoot, Path.Combine(folderPath, account.Id));
-        string accountDir = Path.Combine(accountFolderPath, "INBOX");
+        string inboxPath = Path.Combine(accountFolderPath, "INBOX");
         if (!Directory.Exists(accountFolderPath))
         {
             _logger.LogDebug("Creating account folder {AccountFolderName}", accountFolderPath);
             Directory.CreateDirectory(accountFolderPath);
             _logger.LogDebug("Creating INBOX for {accountid}", account.Id);
-            Directory.CreateDirectory(Path.Combine(accountFolderPath, "INBOX"));
+            Directory.CreateDirectory(inboxPath);
         }
 
         // Covers an account folder that already existed without an INBOX.
-        if (!Directory.Exists(accountDir))
+        if (!Directory.Exists(inboxPath))
         {
             _logger.LogDebug("Creating INBOX for {accountid}", account.Id);
-            Directory.CreateDirectory(accountDir);
+            Directory.CreateDirectory(inboxPath);
         }
     }
 
